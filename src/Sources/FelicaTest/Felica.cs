@@ -1,4 +1,6 @@
 using System;
+using System.Runtime.InteropServices;
+using System.Text;
 
 namespace FelicaTest
 {
@@ -628,6 +630,158 @@ namespace FelicaTest
             }
 
             return message;
+        }
+    }
+
+    /// <summary>
+    /// felica.dll のラッパー
+    /// </summary>
+    public class Felica
+    {
+        [StructLayout(LayoutKind.Sequential)]
+        private struct structure_polling
+        {
+            public IntPtr system_code;
+            public byte time_slot;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct structure_card_information
+        {
+            public IntPtr card_idm;
+            public IntPtr card_pmm;
+        }
+
+        [DllImport("felica.dll")]
+        private static extern bool initialize_library();
+        [DllImport("felica.dll")]
+        private static extern bool dispose_library();
+        [DllImport("felica.dll")]
+        private static extern bool open_reader_writer_auto();
+        [DllImport("felica.dll")]
+        private static extern bool close_reader_writer();
+        [DllImport("felica.dll")]
+        private static extern bool get_last_error_types(out int felica_error, out int rw_error);
+        [DllImport("felica.dll")]
+        private static extern bool polling_and_get_card_information(ref structure_polling polling, out byte number_of_cards, ref structure_card_information card_information);
+        [DllImport("felica.dll")]
+        private static extern bool get_library_version(StringBuilder version, int size);
+        [DllImport("felica.dll")]
+        private static extern bool get_copyright_info(StringBuilder copyright, int size);
+        [DllImport("felica.dll")]
+        private static extern bool get_firmware_version(StringBuilder version, int size);
+
+        private const int TextSize = 256;
+        private MainForm form;
+
+        public Felica(MainForm form)
+        {
+            this.form = form;
+        }
+
+        public bool InitLibrary()
+        {
+            return initialize_library() || PrintLastError();
+        }
+
+        public bool DisposeLibrary()
+        {
+            return dispose_library() || PrintLastError();
+        }
+
+        public bool OpenReaderWriterAuto()
+        {
+            return open_reader_writer_auto() || PrintLastError();
+        }
+
+        public bool CloseReaderWriter()
+        {
+            return close_reader_writer() || PrintLastError();
+        }
+
+        public bool GetLibraryVersion()
+        {
+            StringBuilder text = new StringBuilder(TextSize);
+            return get_library_version(text, TextSize) ? PrintText(text) : PrintLastError();
+        }
+
+        public bool GetCopyrightInfo()
+        {
+            StringBuilder text = new StringBuilder(TextSize);
+            return get_copyright_info(text, TextSize) ? PrintText(text) : PrintLastError();
+        }
+
+        public bool CheckFirmwareVersion()
+        {
+            StringBuilder text = new StringBuilder(TextSize);
+            return get_firmware_version(text, TextSize) ? PrintText(text) : PrintLastError();
+        }
+
+        /// <summary>
+        /// カードの IDm を返す（カードが無いときは -1）
+        /// </summary>
+        public long Polling()
+        {
+            IntPtr systemCode = Marshal.AllocHGlobal(2);
+            IntPtr idm = Marshal.AllocHGlobal(8);
+            IntPtr pmm = Marshal.AllocHGlobal(8);
+            try
+            {
+                Marshal.Copy(new byte[] { 0xff, 0xff }, 0, systemCode, 2);
+                structure_polling polling = new structure_polling();
+                polling.system_code = systemCode;
+                polling.time_slot = 0;
+                structure_card_information information = new structure_card_information();
+                information.card_idm = idm;
+                information.card_pmm = pmm;
+                byte numberOfCards;
+                if (!polling_and_get_card_information(ref polling, out numberOfCards, ref information))
+                {
+                    int felicaError, rwError;
+                    get_last_error_types(out felicaError, out rwError);
+                    // カードが無いだけなら何も書かない
+                    if (rwError != FelicaRWErrors.RW_CARD_NOT_FOUND)
+                    {
+                        Util.PrintMessage(FelicaRWErrors.GetFelicaRwErrorMessage(rwError));
+                    }
+                    return -1;
+                }
+                if (numberOfCards == 0)
+                {
+                    return -1;
+                }
+                byte[] bytes = new byte[8];
+                Marshal.Copy(idm, bytes, 0, 8);
+                long id = 0;
+                foreach (byte b in bytes)
+                {
+                    id = (id << 8) | b;
+                }
+                return id;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(systemCode);
+                Marshal.FreeHGlobal(idm);
+                Marshal.FreeHGlobal(pmm);
+            }
+        }
+
+        private bool PrintText(StringBuilder text)
+        {
+            Util.PrintMessage(text.ToString());
+            return true;
+        }
+
+        /// <summary>
+        /// 直前のエラーを書いて false を返す
+        /// </summary>
+        private bool PrintLastError()
+        {
+            int felicaError, rwError;
+            get_last_error_types(out felicaError, out rwError);
+            Util.PrintMessage(FelicaRWErrors.GetFelicaRwErrorMessage(rwError));
+            return false;
         }
     }
 }

@@ -215,8 +215,11 @@ namespace FelicaTest
 				Util.PrintMessage(ex.ToString());
 			} finally {
 				// 連続実行止める
-				if (extProcess != null) {
-					extProcess.Kill();
+				try {
+					if (extProcess != null && !extProcess.HasExited) {
+						extProcess.Kill();
+					}
+				} catch (InvalidOperationException) {
 				}
 				extThread.Abort();
 				extThread = null;
