@@ -291,7 +291,6 @@ namespace FelicaTest {
 			// 
 			// buttonFileDialog1
 			// 
-			this.buttonFileDialog1.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonFileDialog1.Location = new System.Drawing.Point(248, 24);
 			this.buttonFileDialog1.Name = "buttonFileDialog1";
 			this.buttonFileDialog1.Size = new System.Drawing.Size(56, 23);
@@ -301,7 +300,6 @@ namespace FelicaTest {
 			// 
 			// buttonFileDialog2
 			// 
-			this.buttonFileDialog2.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonFileDialog2.Location = new System.Drawing.Point(248, 64);
 			this.buttonFileDialog2.Name = "buttonFileDialog2";
 			this.buttonFileDialog2.Size = new System.Drawing.Size(56, 23);
@@ -351,7 +349,6 @@ namespace FelicaTest {
 			// 
 			// buttonFileDialog3
 			// 
-			this.buttonFileDialog3.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonFileDialog3.Location = new System.Drawing.Point(248, 24);
 			this.buttonFileDialog3.Name = "buttonFileDialog3";
 			this.buttonFileDialog3.Size = new System.Drawing.Size(56, 23);
@@ -385,7 +382,6 @@ namespace FelicaTest {
 			// 
 			// buttonFileDialog4
 			// 
-			this.buttonFileDialog4.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonFileDialog4.Location = new System.Drawing.Point(248, 64);
 			this.buttonFileDialog4.Name = "buttonFileDialog4";
 			this.buttonFileDialog4.Size = new System.Drawing.Size(56, 23);
