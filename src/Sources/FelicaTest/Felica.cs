@@ -681,40 +681,37 @@ namespace FelicaTest
 
         public bool InitLibrary()
         {
-            return initialize_library() || PrintLastError();
+            return initialize_library() || PrintError(LastError());
         }
 
         public bool DisposeLibrary()
         {
-            return dispose_library() || PrintLastError();
+            return dispose_library() || PrintError(LastError());
         }
 
         public bool OpenReaderWriterAuto()
         {
-            return open_reader_writer_auto() || PrintLastError();
+            return open_reader_writer_auto() || PrintError(LastError());
         }
 
         public bool CloseReaderWriter()
         {
-            return close_reader_writer() || PrintLastError();
+            return close_reader_writer() || PrintError(LastError());
         }
 
         public bool GetLibraryVersion()
         {
-            StringBuilder text = new StringBuilder(TextSize);
-            return get_library_version(text, TextSize) ? PrintText(text) : PrintLastError();
+            return PrintText(get_library_version);
         }
 
         public bool GetCopyrightInfo()
         {
-            StringBuilder text = new StringBuilder(TextSize);
-            return get_copyright_info(text, TextSize) ? PrintText(text) : PrintLastError();
+            return PrintText(get_copyright_info);
         }
 
         public bool CheckFirmwareVersion()
         {
-            StringBuilder text = new StringBuilder(TextSize);
-            return get_firmware_version(text, TextSize) ? PrintText(text) : PrintLastError();
+            return PrintText(get_firmware_version);
         }
 
         /// <summary>
@@ -737,12 +734,11 @@ namespace FelicaTest
                 byte numberOfCards;
                 if (!polling_and_get_card_information(ref polling, out numberOfCards, ref information))
                 {
-                    int felicaError, rwError;
-                    get_last_error_types(out felicaError, out rwError);
+                    int rwError = LastError();
                     // カードが無いだけなら何も書かない
                     if (rwError != FelicaRWErrors.RW_CARD_NOT_FOUND)
                     {
-                        Util.PrintMessage(FelicaRWErrors.GetFelicaRwErrorMessage(rwError));
+                        PrintError(rwError);
                     }
                     return -1;
                 }
@@ -767,19 +763,35 @@ namespace FelicaTest
             }
         }
 
-        private bool PrintText(StringBuilder text)
+        /// <summary>
+        /// テキストを取得して書く（失敗したらエラーを書く）
+        /// </summary>
+        private bool PrintText(Func<StringBuilder, int, bool> get)
         {
+            StringBuilder text = new StringBuilder(TextSize);
+            if (!get(text, TextSize))
+            {
+                return PrintError(LastError());
+            }
             Util.PrintMessage(text.ToString());
             return true;
         }
 
         /// <summary>
-        /// 直前のエラーを書いて false を返す
+        /// 直前のリーダ・ライタのエラーコード
         /// </summary>
-        private bool PrintLastError()
+        private static int LastError()
         {
             int felicaError, rwError;
             get_last_error_types(out felicaError, out rwError);
+            return rwError;
+        }
+
+        /// <summary>
+        /// エラーメッセージを書いて false を返す
+        /// </summary>
+        private bool PrintError(int rwError)
+        {
             Util.PrintMessage(FelicaRWErrors.GetFelicaRwErrorMessage(rwError));
             return false;
         }

@@ -15,7 +15,7 @@ namespace FelicaTest
         /// </summary>
         public static void PrintMessage(string message)
         {
-            if (form == null || !form.IsHandleCreated)
+            if (!HasWindow())
             {
                 Console.WriteLine(message);
             }
@@ -30,11 +30,17 @@ namespace FelicaTest
         /// </summary>
         public static void PrintMessage(bool status, string message)
         {
-            if (status && form != null && form.IsHandleCreated)
+            if (status && HasWindow())
             {
                 form.SetStatusBar(message);
             }
             PrintMessage(message);
+        }
+
+        // 窓ができていて、まだあるか
+        private static bool HasWindow()
+        {
+            return form != null && form.IsHandleCreated;
         }
     }
 }
