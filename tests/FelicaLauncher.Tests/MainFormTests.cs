@@ -20,7 +20,11 @@ namespace FelicaLauncher.Tests
         static readonly string ItemFile = Application.StartupPath + "\\items.txt";
         static readonly string SettingFile = Application.StartupPath + "\\setting.txt";
 
-        public MainFormTests() { Dispose(); }
+        public MainFormTests()
+        {
+            Control.CheckForIllegalCrossThreadCalls = true;   // as under a debugger on Windows
+            Dispose();
+        }
 
         public void Dispose()
         {

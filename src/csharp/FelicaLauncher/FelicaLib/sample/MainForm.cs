@@ -370,8 +370,8 @@ namespace FelicaTest
 					// IDを求める
 					id = felica.Polling();
 
-					// IDのチェック
-					CheckMatchId(id);
+					// IDのチェック（コントロールを触るので UI スレッドで）
+					Invoke(new Func<long, bool>(CheckMatchId), id);
 
 					Thread.Sleep(rxIntervalTime);
 				}
