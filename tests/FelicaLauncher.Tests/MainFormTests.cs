@@ -158,7 +158,7 @@ namespace FelicaLauncher.Tests
                 Card(false);
                 WaitFor(() => Id(form) == "No Card");
                 Call(form, "buttonReadStop_Click");
-                WaitFor(() => !thread.IsAlive);
+                Assert.False(thread.IsAlive);
                 Assert.True(Get<Button>(form, "buttonReadStart").Enabled);
             }
         }

@@ -355,6 +355,7 @@ namespace FelicaTest
 		{
 			if (rxThread != null) {
 				rxThread.Abort();
+				rxThread.Join();	// ポーリング中なら抜けるまで待つ
 				rxThread = null;
 			}
 		}
