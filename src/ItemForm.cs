@@ -58,11 +58,11 @@ namespace FelicaTest {
 			foreach (string s in item.optionsStart) {
 				textBoxOptionStart.Text += Separator + s;
 			}
-			textBoxOptionStart.Text = Regex.Replace(textBoxOptionStart.Text, "^\t", "");
+			textBoxOptionStart.Text = Regex.Replace(textBoxOptionStart.Text, "^" + Separator, "");
 			foreach (string s in item.optionsEnd) {
 				textBoxOptionEnd.Text += Separator + s;
 			}
-			textBoxOptionEnd.Text = Regex.Replace(textBoxOptionEnd.Text, "^\t", "");
+			textBoxOptionEnd.Text = Regex.Replace(textBoxOptionEnd.Text, "^" + Separator, "");
 		}
 
 		/// <summary>
@@ -158,7 +158,7 @@ namespace FelicaTest {
 			if (!LoadFileDialogOptions(ref fileNames)) return;
 			if (fileNames.Length <= 0) return;
 			foreach (string filename in fileNames) {
-				textBoxOptionStart.Text = filename+"\t"+textBoxOptionStart.Text;
+				textBoxOptionStart.Text = filename+Separator+textBoxOptionStart.Text;
 			}
 
 			// ディレクトリを保存
@@ -434,7 +434,7 @@ namespace FelicaTest {
 			if (!LoadFileDialogOptions(ref fileNames)) return;
 			if (fileNames.Length <= 0) return;
 			foreach (string filename in fileNames) {
-				textBoxOptionEnd.Text = filename+"\t"+textBoxOptionEnd.Text;
+				textBoxOptionEnd.Text = filename+Separator+textBoxOptionEnd.Text;
 			}
 
 			// ディレクトリを保存
