@@ -394,8 +394,7 @@ namespace FelicaTest
         public static String GetFelicaRwErrorMessage(int id)
         {
             String message = "";
-            int status = id;
-            switch (status)
+            switch (id)
             {
                 case FelicaRWErrors.RW_ERROR_NOT_OCCURRED:
                     message = "エラーは発生していません";
