@@ -647,17 +647,14 @@ namespace FelicaTest
 			//
 			} else {
 
-				// 挿入するアイテムを作る
-				long newId = Convert.ToInt64(strInsertItemId);
-
 				// add it to the list
 				Util.PrintMessage(true, "IDを登録しました．");
 				{
 
 					// add it to the hashmap
-					if (!itemHolder.ContainsKey(newId)) {
-						Item item = new Item(newId, "", "", "", "", "", Separator);
-						itemHolder.Add(newId, item);
+					if (!itemHolder.ContainsKey(idInsert)) {
+						Item item = new Item(idInsert, "", "", "", "", "", Separator);
+						itemHolder.Add(idInsert, item);
 					}
 
 					// add it to the listview
@@ -704,7 +701,7 @@ namespace FelicaTest
 				} else {
 					itemHolder.Add(id, item);
 				}
-				listViewId.SelectedItems[0].SubItems[1].Text = item.name.ToString();
+				listViewId.SelectedItems[0].SubItems[1].Text = item.name;
 			}
 			form.Dispose();
 
@@ -860,7 +857,7 @@ namespace FelicaTest
 							string[] twoNewItems = {id.ToString(), ""};
 							listViewId.Items[0] = new ListViewItem(twoNewItems);
 						} else {
-							string[] twoNewItems = {id.ToString(), name.ToString()};
+							string[] twoNewItems = {id.ToString(), name};
 							listViewId.Items.Add(new ListViewItem(twoNewItems));
 						}
 					}
