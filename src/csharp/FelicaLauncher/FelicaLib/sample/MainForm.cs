@@ -675,7 +675,7 @@ namespace FelicaTest
 		}
 
 		/// <summary>
-		/// アイテムの削除
+		/// アイテムの編集
 		/// </summary>
 		private void listViewId_DoubleClick(object sender, System.EventArgs e)
 		{
